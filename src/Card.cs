@@ -40,6 +40,7 @@ public class Card
     private int suit;
     private int rank;
     private int color;
+    private int dealtRank;
 
     /* This is the transform of the monobehaviour that can display this Card object */
     private Transform cardTransform;
@@ -49,6 +50,7 @@ public class Card
         suit = (int)suitEnum;
         rank = (int)rankEnum;
         color = (int)suitEnum;
+        dealtRank = rank;
         if (cardTran != null)
         {
             CardTransform = cardTran;
@@ -60,6 +62,7 @@ public class Card
         suit = (int)suitInt;
         rank = (int)rankInt;
         color = (int)suitInt;
+        dealtRank = rank;
         if (cardTran != null)
         {
             CardTransform = cardTran;
@@ -77,5 +80,6 @@ public class Card
     public void Restart()
     {
         suit = color;
+        rank = dealtRank;
     }
 }

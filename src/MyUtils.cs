@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 public static class MyUtils 
 {
-	public static string ListToStringSeperateBy<T>(List<T> list, char charToSeperate = ',')
+	public static string ListToStringSeperateBy<T>(this List<T> list, char charToSeperate = ',')
 	{
         string result = string.Empty;
 

@@ -169,8 +169,8 @@ public class PlayCardAgent : MonoBehaviour {
 	protected int CheckSingleCard(List<int> single) {
 		Card singleCard = DataManager.Instance.allCards.allCards[single[0]];
 		Debug.LogError(" singleCard.Rank " + singleCard.Rank + " singleCard.Suit " +
-		               (singleCard.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0));
-		return ((singleCard.Rank + (singleCard.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0)) * SINGLEVALUE);
+		               (singleCard.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0));
+		return ((singleCard.Rank + (singleCard.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0)) * SINGLEVALUE);
 	}
 
 	protected int CheckPair(List<int> pair) {
@@ -182,7 +182,7 @@ public class PlayCardAgent : MonoBehaviour {
 	private int CheckPair(List<int> pair, int step) {
 		Card first = DataManager.Instance.allCards.allCards[pair[0]];
 		CardComparer comparer = new CardComparer();
-		int count = first.Rank + (first.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0);
+		int count = first.Rank + (first.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0);
 		for (int i = 1; i < step; i++) {
 			Card cmpCard = DataManager.Instance.allCards.allCards[pair[i]];
 			if (comparer.Compare(first, cmpCard) == 0 && first.Color == cmpCard.Color) {
@@ -197,7 +197,7 @@ public class PlayCardAgent : MonoBehaviour {
 	protected int CheckTuche(List<int> tuche, int tucheStep) {
 		int cnt = tuche.Count;
 		Card tucheFirst = DataManager.Instance.allCards.allCards[tuche[0]];
-		int val = tucheFirst.Rank + (tucheFirst.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0);
+		int val = tucheFirst.Rank + (tucheFirst.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0);
 		int count = val;
 		for (int i = 0; i < cnt; i += tucheStep) {
 			if (i + tucheStep <= cnt && CheckPair(tuche.GetRange(i, tucheStep)) < 0) {
@@ -317,7 +317,7 @@ public class PlayCardAgent : MonoBehaviour {
 				Card next = DataManager.Instance.allCards.allCards[cardsToPlayThisRound[i + 1]];
 				if (comparer.Compare(first, next) != 0) {
 					int singleCardValue = ((first.Rank +
-					                        (first.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0)) * SINGLEVALUE);
+					                        (first.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0)) * SINGLEVALUE);
 					Debug.LogError(" CheckShuaiPai CheckShuaiPaiSingle add singleCardValue " + singleCardValue);
 					singleValueList.Add(singleCardValue);
 				}
@@ -327,7 +327,7 @@ public class PlayCardAgent : MonoBehaviour {
 				Card previous = DataManager.Instance.allCards.allCards[cardsToPlayThisRound[i - 1]];
 				if (comparer.Compare(first, previous) != 0) {
 					int singleCardValue = ((first.Rank +
-					                        (first.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0)) * SINGLEVALUE);
+					                        (first.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0)) * SINGLEVALUE);
 					Debug.LogError(" CheckShuaiPai CheckShuaiPaiSingle add singleCardValue " + singleCardValue);
 					singleValueList.Add(singleCardValue);
 				}
@@ -336,7 +336,7 @@ public class PlayCardAgent : MonoBehaviour {
 				Card next = DataManager.Instance.allCards.allCards[cardsToPlayThisRound[i + 1]];
 				if ((comparer.Compare(first, previous) != 0 && comparer.Compare(first, next) != 0)) {
 					int singleCardValue = ((first.Rank +
-					                        (first.Suit == (int) CardSuit.HEART ? ZHUVALUE : 0)) * SINGLEVALUE);
+					                        (first.Suit == (int) Card.SUIT.Heart ? ZHUVALUE : 0)) * SINGLEVALUE);
 					Debug.LogError(" CheckShuaiPai CheckShuaiPaiSingle add singleCardValue " + singleCardValue);
 					singleValueList.Add(singleCardValue);
 				}
