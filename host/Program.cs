@@ -167,7 +167,7 @@ public static class Program
         {
             screen.Add("table " + seatCards.Key.name + ": " + string.Join(" ", seatCards.Select(c => c.name).OrderBy(n => n)));
         }
-        if (SingletonMonoBehaviour<DataManager>.Exists && DataManager.Instance.allCards.allCards != null)
+        if (SingletonMonoBehaviour<DataManager>.Exists && DataManager.Instance.allCards != null)
             screen.Add("left: " + DataManager.Instance.CardsLeftInplayNum);
         screen.Add("== end ==");
         Console.WriteLine(string.Join("\n", screen));
