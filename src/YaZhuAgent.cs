@@ -2,7 +2,8 @@
  * Lets the local player declare trump (YaZhu) while cards are dealt. Clicked cards are kept with
  * their printed suit and rank; a selection of the current rank, all of one suit from 1 to 4 and
  * more cards than the current declaration arms the YaZhu button, whose press declares the
- * selection of that moment if it still qualifies.
+ * selection of that moment if it still qualifies. Cards lowered since they were clicked leave
+ * the selection.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,6 +16,7 @@ public class YaZhuAgent : MonoBehaviour
     {
         if (Player.Instance.state == Player.States.GettingCard)
         {
+            RemoveLoweredCards();
             yaZhuCards[cardID] = new Card(suit, rank);
             CheckYaZhu();
         }
@@ -26,6 +28,16 @@ public class YaZhuAgent : MonoBehaviour
         {
             yaZhuCards.Remove(cardID);
             CheckYaZhu();
+        }
+    }
+
+    // Cards lowered without a click (a new deal, the hand laid out again) leave the selection
+    private void RemoveLoweredCards()
+    {
+        foreach (int cardID in new List<int>(yaZhuCards.Keys))
+        {
+            if (!DataManager.Instance.allCards.allCards[cardID].CardTransform.GetComponent<CardMono>().isUp)
+                yaZhuCards.Remove(cardID);
         }
     }
 

@@ -219,15 +219,15 @@ public sealed class Table : IDisposable
         throw new InvalidOperationException("nobody holds a card of rank " + level);
     }
 
-    public void PickupAndHide()
+    public void PickupAndHide(int master = 0)
     {
-        this[0].WaitFor(s => s.Shows("PickupDiButton"));
-        this[0].Send("press PickupDiButton");
-        Screen screen = this[0].WaitFor(s => s.Hand.Count == 33);
+        this[master].WaitFor(s => s.Shows("PickupDiButton"));
+        this[master].Send("press PickupDiButton");
+        Screen screen = this[master].WaitFor(s => s.Hand.Count == 33);
         foreach (string card in screen.Groups.SelectMany(g => g).Where(c => !c.EndsWith("^")).Take(8))
-            this[0].Send("click " + card);
-        this[0].WaitFor(s => s.Shows("HideCardsButton"));
-        this[0].Send("press HideCardsButton");
+            this[master].Send("click " + card);
+        this[master].WaitFor(s => s.Shows("HideCardsButton"));
+        this[master].Send("press HideCardsButton");
         foreach (Client client in Clients)
             client.WaitFor(s => s.Hand.Count == 25 && s.Shows("EnableAIButton"));
     }
