@@ -68,10 +68,9 @@ public class SetTests
             Assert.False(player.Do("click " + level).Shows("YaZhuButton"));
             Assert.True(player.Do("click " + other).Shows("YaZhuButton"));
             player.Send("press YaZhuButton");
-            string[] suitNames = { "Joker", "Diamond", "Heart", "Club", "Spade" };
             foreach (Client client in table.Clients)
             {
-                Screen screen = client.WaitFor(s => s.Value("Zhu: ") == "Zhu: " + suitNames[Table.Suit(level)] + " , 2");
+                Screen screen = client.WaitFor(s => s.Value("Zhu: ") == "Zhu: " + Table.SuitNames[Table.Suit(level)] + " , 2");
                 Assert.Contains(screen.Values("MessageText: "), m => m.StartsWith("YaZhu by player"));
             }
 

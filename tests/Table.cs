@@ -161,7 +161,7 @@ public sealed class Client : IDisposable
 public sealed class Table : IDisposable
 {
     public static readonly string[] Names = { "alice", "bob", "carol", "dave" };
-    private static readonly string[] SuitNames = { "Joker", "Diamond", "Heart", "Club", "Spade" };
+    public static readonly string[] SuitNames = { "Joker", "Diamond", "Heart", "Club", "Spade" };
 
     public readonly RoomServer Server = new RoomServer(0);
     public readonly List<Client> Clients = new List<Client>();

@@ -321,21 +321,16 @@ public static class PhotonNetwork
         }
         foreach (MonoBehaviour behaviour in view.gameObject.GetComponents<MonoBehaviour>())
         {
-            for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            MethodInfo method = Engine.FindMessage(behaviour.GetType(), methodName);
+            if (method == null || !method.IsDefined(typeof(RPC), false))
+                continue;
+            try
             {
-                MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == methodName && m.IsDefined(typeof(RPC), false));
-                if (method == null)
-                    continue;
-                try
-                {
-                    method.Invoke(behaviour, parameters);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogError("RPC " + methodName + ": " + e.InnerException);
-                }
-                break;
+                method.Invoke(behaviour, parameters);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogError("RPC " + methodName + ": " + e.InnerException);
             }
         }
     }

@@ -139,7 +139,7 @@ namespace UnityEngine
         #region Messages
 
         // The most derived method of that name, whatever its access.
-        internal static MethodInfo FindMessage(Type type, string name)
+        public static MethodInfo FindMessage(Type type, string name)
         {
             string key = type.FullName + ":" + name;
             MethodInfo method;
