@@ -72,7 +72,7 @@ public class PhotonPlayer
                 customProperties[property.Key] = Wire.Plain(property.Value);
             return;
         }
-        PhotonNetwork.Send("props", propertiesToSet.SelectMany(p => new[] { p.Key, p.Value }).ToArray());
+        PhotonNetwork.Send("props", new object[] { ID }.Concat(propertiesToSet.SelectMany(p => new[] { p.Key, p.Value })).ToArray());
     }
 
     public static PhotonPlayer Find(int ID)

@@ -211,15 +211,16 @@ public class RoomServer : IDisposable
         }
     }
 
+    // The first value names the player whose properties are set; the rest are key, value pairs.
     private void SetProperties(Peer peer, object[] values)
     {
-        if (peer.Room == null)
+        Peer owner = peer.Room == null ? null : peer.Room.Players.FirstOrDefault(p => p.ActorID == (int)values[0]);
+        if (owner == null)
             return;
-        for (int i = 0; i + 1 < values.Length; i += 2)
-            peer.Properties[(string)values[i]] = values[i + 1];
-        object[] message = new object[] { peer.ActorID }.Concat(values).ToArray();
+        for (int i = 1; i + 1 < values.Length; i += 2)
+            owner.Properties[(string)values[i]] = values[i + 1];
         foreach (Peer player in peer.Room.Players)
-            player.Send("props", message);
+            player.Send("props", values);
     }
 
     private void Leave(Peer peer)
