@@ -108,6 +108,7 @@ public class AIAgent : PlayCardAgent
     int CompareCardsValue(int indexToCompare)
     {
         Debug.Log("AI CompareCardsValue " + indexToCompare);
+        cardsToPlayThisRound.Clear();
 
         switch (indexToCompare)
         {
@@ -249,7 +250,7 @@ public class AIAgent : PlayCardAgent
 
         for (int suitIndex = 0; suitIndex < Player.Instance.CardsInHand.Length; ++suitIndex)
         {
-            for (int cardIndex = 0; cardIndex < Player.Instance.CardsInHand[suitIndex].Count; ++cardIndex)
+            for (int cardIndex = 0; cardIndex < Player.Instance.CardsInHand[suitIndex].Count && suitIndex != requiredSuit; ++cardIndex)
             {
                 Card cardgo = Player.Instance.CardsInHand[suitIndex][cardIndex];
                 cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);

@@ -42,7 +42,7 @@ public class AllCards : MonoBehaviour
         {
             for (int i = allCardsInPlay.Length-1; i > 0; i--)
             {
-                int n = random.Next(0, allCardsInPlay.Length);
+                int n = random.Next(0, i + 1);
                 int temp = allCardsInPlay[i];
                 allCardsInPlay[i] = allCardsInPlay[n];
                 allCardsInPlay[n] = temp;

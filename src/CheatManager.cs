@@ -27,19 +27,20 @@ public class CheatManager : MonoBehaviour {
     GUIContent[] playerList;
     ComboBox playerDropdownControl;
 
-    float buttonWidth = Screen.width / 6f;
+    float buttonWidth;
     float buttonHeight = 20;
 
     bool isCheatMenuActive = false;
 
     // Use this for initialization
     void Start () {
+        buttonWidth = Screen.width / 6f;
 	}
 
     void CreateDropDown()
     {
         listStyle.normal.textColor = Color.white;
-        Texture2D texture = new Texture2D(2, 2);
+        Texture2D texture = listStyle.hover.background != null ? listStyle.hover.background : new Texture2D(2, 2);
         listStyle.hover.background = listStyle.onHover.background = texture;
         listStyle.padding.left = listStyle.padding.right = listStyle.padding.top = listStyle.padding.bottom = 4;
 

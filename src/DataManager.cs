@@ -180,8 +180,8 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
     /// <summary>
     /// A free seat either takes a new player, which raises currentPlayerNum, or receives a player
     /// already seated elsewhere, whose old seat is set back to -1 and the count stays the same. An
-    /// occupied seat leaves the list unchanged. The master-client check runs after the occupancy
-    /// test whether or not the seat was taken.
+    /// occupied seat leaves the list unchanged. The master index then follows the master client's
+    /// seat, whether or not the seat was taken.
     /// </summary>
     public void SetPlayer(int index, int playerID)
     {
@@ -204,7 +204,7 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
             UpdateText();                                                   //visual test
             if (playerID == PhotonNetwork.masterClient.ID)
             {
-                currentMasterPlayerIndex = index;
+                currentMasterPlayerIndex = GetPlayerIndex(playerID);
             }
         }
     }
@@ -402,9 +402,9 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
     /// <summary>
     /// With two decks the thresholds are 80, 120 and 160, and each threshold reached adds one step,
     /// as does the hidden-card flag. A score of 130 without the flag gives 2 steps. Any step raises
-    /// CurrentRank and moves the master to the next seat. Zero steps raise it by one and keep the
-    /// master. The rank changes before the master moves, so it goes to the team of the master who
-    /// held the set.
+    /// moves the master to the next seat, then raises CurrentRank, so the steps go to the attackers,
+    /// who now hold the master. Zero steps raise the rank of the team that held the set by one and
+    /// keep the master.
     /// </summary>
     public void UpdateRankScore(int score, bool isFoundHiddenCard)
     {
@@ -426,8 +426,8 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
         
         if (winMag > 0)
         {
-            CurrentRank += winMag;
             SetNewMasterPlayer();
+            CurrentRank += winMag;
         }
         else
             CurrentRank ++;

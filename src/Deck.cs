@@ -48,7 +48,7 @@ public class Deck{
         System.Random random = new System.Random();
         for (int i = deck.Length - 1; i > 0; i--)
         {
-            int n = random.Next(0, deck.Length);
+            int n = random.Next(0, i + 1);
             Card temp = deck[i];
             deck[i] = deck[n];
             deck[n] = temp;

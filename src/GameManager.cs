@@ -64,7 +64,10 @@ public class GameManager : StateMachineBehaviour
         else
         {
             if(this != _instance)
+            {
                 Destroy(gameObject);
+                return;
+            }
         }
 
         photonView = gameObject.GetComponent<PhotonView>();
@@ -307,7 +310,7 @@ public class GameManager : StateMachineBehaviour
     public void YaZhu(int suit, int suitCount, int zhuOwner)
     {
         photonView.RPC("YaZhuRPC", PhotonTargets.AllBufferedViaServer, suit, suitCount, zhuOwner);
-        AppManager.Instance.AddMessage("YaZhu by player " + zhuOwner + "CurrentSuit " + DataManager.Instance.CurrentSuit.ToString() + " CurrentSuitCount " + suitCount);
+        AppManager.Instance.AddMessage("YaZhu by player " + zhuOwner + "CurrentSuit " + suit.ToString() + " CurrentSuitCount " + suitCount);
     }
 
     [RPC]

@@ -14,11 +14,11 @@ public static class MyUtils
 		{
 			if (i < list.Count - 1)
 			{
-				result += list[i].ToString() + charToSeperate;
+				result += System.Convert.ToString(list[i], System.Globalization.CultureInfo.InvariantCulture) + charToSeperate;
 			}
 			else
 			{
-				result += list[i].ToString();
+				result += System.Convert.ToString(list[i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -28,6 +28,8 @@ public static class MyUtils
 	public static void StringToListSeperateBy<T>(ref List<T> list, string stringToSplit, char charToSeperate = ',')
 	{
         list.Clear();
+        if (stringToSplit.Length == 0)
+            return;
 
         string[] parsedString = stringToSplit.Split(charToSeperate);
 
@@ -35,7 +37,7 @@ public static class MyUtils
 		{
 			// Each piece is converted with Convert.ChangeType, so '1,2,3' read into a List<int>
 			// yields 1, 2, 3, and a piece that cannot convert throws.
-			list.Add((T)System.Convert.ChangeType(item, typeof(T)));
+			list.Add((T)System.Convert.ChangeType(item, typeof(T), System.Globalization.CultureInfo.InvariantCulture));
 		}
 	}
 }

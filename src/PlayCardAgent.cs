@@ -358,6 +358,8 @@ public class PlayCardAgent : MonoBehaviour {
 		if (checkTuche == 0) {
 			// no triple tuche, check tuche
 			checkTuche = CheckShuaiPaiTuChe(2);
+		} else {
+			shuaipaiValueList[TUCHEINDEX] = 0;
 		}
 		if (DataManager.Instance.DeckNum == 3) {
 			CheckShuaiPaiPair(3);
@@ -519,7 +521,7 @@ public class PlayCardAgent : MonoBehaviour {
 				if (shuaiPai != 0) {
 					return 0;
 				}
-				int index = CompareShuaiPaiCards(TRIPLETUCHEINDEX);
+				int index = CompareShuaiPaiCards(shuaipaiValueList.Count - 1);
 				return index;
 			}
 		}

@@ -561,8 +561,8 @@ public class Player : MonoBehaviour
 		foreach (var card in cardIDList) {
 			card.CardTransform.gameObject.layer = LayerMask.NameToLayer ("Default");
 			card.CardTransform.GetComponent<Rigidbody> ().isKinematic = false;
-			card.CardTransform.GetComponent<Rigidbody> ().constraints &= RigidbodyConstraints.FreezeRotationY;
-			card.CardTransform.GetComponent<Rigidbody> ().constraints &= RigidbodyConstraints.FreezeRotationZ;
+			card.CardTransform.GetComponent<Rigidbody> ().constraints &= ~RigidbodyConstraints.FreezeRotationY;
+			card.CardTransform.GetComponent<Rigidbody> ().constraints &= ~RigidbodyConstraints.FreezeRotationZ;
 
 			Vector3 offset = Vector3.zero - card.CardTransform.position;
 			float force = 10f;

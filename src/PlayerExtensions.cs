@@ -30,7 +30,7 @@ internal static class PlayerExtensions
         }
 
         //SharedSet: applied to all other players as well
-        PhotonPlayer masterplayer = PhotonNetwork.player;
+        PhotonPlayer masterplayer = player;
 
         var customProperties = new ExitGames.Client.Photon.Hashtable { { GAMESTATE, state } };
 

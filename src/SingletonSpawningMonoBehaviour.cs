@@ -2,8 +2,8 @@
  * Base class for singletons made on first use. Instance builds a GameObject carrying T, calls the
  * Initialize hook, keeps the object across scene loads and sets Exists. It returns null once the
  * application is quitting or when not in play mode, so nothing is spawned during shutdown or in
- * the editor. A second placed instance throws in Awake, and OnDestroy clears the stored instance
- * and Exists.
+ * the editor. A placed instance that wakes first is stored and sets Exists, so Instance returns
+ * it; a second placed instance throws in Awake, and OnDestroy clears the stored instance and Exists.
  */
 using UnityEngine;
 
@@ -25,6 +25,7 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 		if (_uniqueInstance == null)
 		{
 			_uniqueInstance = this;
+			SingletonSpawningMonoBehaviour<T>.Exists = true;
 		}
 		else if (_uniqueInstance != this)
 		{

@@ -38,6 +38,7 @@ public class RuleTests
         foreach (var step in cases)
         {
             World.NewSet();
+            int attackers = data.CurrentOpponentRank;
             data.UpdateRankScore(step.score, step.kitty);
             if (step.steps == 0)
             {
@@ -47,9 +48,30 @@ public class RuleTests
             else
             {
                 Assert.Equal(World.Others[0], data.CurrentMasterPlayerID);
-                Assert.Equal(2 + step.steps, data.CurrentOpponentRank);
+                Assert.Equal(attackers + step.steps, data.CurrentRank);
             }
         }
+    }
+
+    [Fact]
+    public void ShufflesLeaveTheFirstCardInPlaceNoMoreOftenThanChance()
+    {
+        AllCards cards = new GameObject("shuffled").AddComponent<AllCards>();
+        int deckStays = 0;
+        int cardsStay = 0;
+        for (int i = 0; i < 2000; i++)
+        {
+            Deck deck = new Deck();
+            Card first = deck.GetDeck()[0];
+            deck.shuffle();
+            deckStays += deck.GetDeck()[0] == first ? 1 : 0;
+            cards.Init(2);
+            cardsStay += cards.allCardsInPlay[0] == 0 ? 1 : 0;
+        }
+        UnityEngine.Object.DestroyImmediate(cards.gameObject);
+        // By chance about 37 and 19 times in 2000.
+        Assert.InRange(deckStays, 0, 100);
+        Assert.InRange(cardsStay, 0, 70);
     }
 
     [Fact]
@@ -64,6 +86,10 @@ public class RuleTests
         Assert.False(data.IsSameTeam(World.Me, World.Others[0]));
         Assert.True(data.CheckCurrentSeatOccupid(2));
         Assert.True(data.CheckCurrentSeatOccupid(4));
+
+        data.SetPlayer(1, World.Me);
+        Assert.Equal(World.Me, data.GetPlayerID(0));
+        Assert.Equal(World.Me, data.CurrentMasterPlayerID);
     }
 
     private static bool Leads(params int[] cards)
@@ -111,6 +137,42 @@ public class RuleTests
             Assert.False(World.Shows("PlayCardsButton"));
             World.Click(World.Card(1, 4));
             Assert.True(World.Shows("PlayCardsButton"));
+        }
+
+        // Two singles thrown: two cards of the suit follow.
+        World.NewSet(World.Card(1, 3), World.Card(1, 4));
+        DataManager.Instance.CurrentFirstPlayerThisRoundID = World.Others[2];
+        Player.Instance.PlayerPlayingGetCardsFromFirstPlayer(new List<int> { World.Card(1, 13), World.Card(1, 14) }, new List<int> { 14, 0, 0 }, 1, true, World.Others[2]);
+        Player.Instance.ChangeState(Player.States.PlayingCardMyTurn);
+        World.Click(World.Card(1, 3));
+        World.Click(World.Card(1, 4));
+        Assert.True(World.Shows("PlayCardsButton"));
+    }
+
+    [Fact]
+    public void TheAutoPlayerFollowsWithAsManyDistinctCardsAsWereLed()
+    {
+        // A pair led to a player with one card of its suit; a pair and a single thrown to a
+        // player with a higher pair.
+        var cases = new[]
+        {
+            (lead: new[] { World.Card(1, 8), World.Card(1, 8, 1) }, values: new[] { 0, 8, 0 }, throws: false,
+                hand: new[] { World.Card(1, 3), World.Card(3, 4), World.Card(3, 5) }, played: new[] { World.Card(1, 3), World.Card(3, 4) }),
+            (lead: new[] { World.Card(1, 5), World.Card(1, 9), World.Card(1, 9, 1) }, values: new[] { 5, 9, 0 }, throws: true,
+                hand: new[] { World.Card(1, 3), World.Card(1, 6), World.Card(1, 10), World.Card(1, 10, 1) }, played: new[] { World.Card(1, 6), World.Card(1, 10), World.Card(1, 10, 1) }),
+        };
+        foreach (var play in cases)
+        {
+            World.NewSet(play.hand);
+            DataManager.Instance.CurrentFirstPlayerThisRoundID = World.Others[2];
+            AIAgent ai = Player.Instance.GetComponent<AIAgent>();
+            ai.Reset();
+            Player.Instance.PlayerPlayingGetCardsFromFirstPlayer(play.lead.ToList(), play.values.ToList(), 1, play.throws, World.Others[2]);
+            Player.Instance.ChangeState(Player.States.PlayingCardMyTurn);
+            ai.CardsToPlayLogic();
+            World.RunUntil(() => DataManager.Instance.TotalPlayedCardsThisRound.Count > 0);
+            Card[] all = DataManager.Instance.allCards.allCards;
+            Assert.Equal(play.played, DataManager.Instance.TotalPlayedCardsThisRound.Select(c => Array.IndexOf(all, c)).OrderBy(c => c));
         }
     }
 
@@ -175,6 +237,20 @@ public class RuleTests
     }
 
     [Fact]
+    public void SetGameStateStoresTheGivenPlayersState()
+    {
+        GameManager.States mine = PhotonNetwork.player.GetGameState();
+        using (System.Net.Sockets.TcpClient guest = World.JoinBare("guest"))
+        {
+            PhotonPlayer other = PhotonNetwork.playerList.First(p => p.name == "guest");
+            Assert.Equal(GameManager.States.BeforeSelectSeat, other.GetGameState());
+            other.SetGameState(GameManager.States.HiddingCard);
+            World.RunUntil(() => other.GetGameState() == GameManager.States.HiddingCard);
+            Assert.Equal(mine, PhotonNetwork.player.GetGameState());
+        }
+    }
+
+    [Fact]
     public void TextsKeepTheirLabelsAndRewriteTheirValues()
     {
         UIManager ui = UIManager.Instance;
@@ -210,6 +286,8 @@ public class RuleTests
         MyUtils.StringToListSeperateBy(ref back, "4,25,107", ',');
         Assert.Equal(list, back);
         Assert.Throws<FormatException>(() => MyUtils.StringToListSeperateBy(ref back, "4,x", ','));
+        MyUtils.StringToListSeperateBy(ref back, new List<int>().ListToStringSeperateBy(','), ',');
+        Assert.Empty(back);
     }
 
     public class Probe : SingletonMonoBehaviour<Probe>
@@ -233,6 +311,10 @@ public class RuleTests
         Assert.Throws<InvalidOperationException>(() => second.AddComponent<DataManager>());
         UnityEngine.Object.DestroyImmediate(second);
         Assert.True(DataManager.Exists);
+
+        Spawned placed = new GameObject("placed").AddComponent<Spawned>();
+        Assert.Same(placed, Spawned.Instance);
+        Spawned.DestroyInstance();
 
         Spawned spawned = Spawned.Instance;
         Assert.Same(spawned, Spawned.Instance);

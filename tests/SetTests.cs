@@ -268,9 +268,10 @@ public class SetTests
             bool kittyCounted = score != scoreBefore;
             Assert.Equal(kittyCounted ? Points(kitty, 2) : 0, score - scoreBefore);
             int steps = (kittyCounted ? 1 : 0) + (score >= 80 ? 1 : 0) + (score >= 120 ? 1 : 0) + (score >= 160 ? 1 : 0);
-            // The rank goes up for the team that held the set; the text shows the new master's team.
+            // Steps go to the attackers, who take the master; none, and the master's team goes up
+            // one. The text shows the new master's team.
             int master = steps > 0 ? 1 : 0;
-            int level = steps > 0 ? 2 : 3;
+            int level = steps > 0 ? 2 + steps : 3;
             foreach (Client client in table.Clients)
             {
                 bool masterTeam = table.Clients.IndexOf(client) % 2 == master;

@@ -5,7 +5,10 @@
  */
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 
 public static class World
@@ -31,6 +34,25 @@ public static class World
             GameManager.Instance.SelectSeat(seat, Scene.Seats[seat].transform, ids[seat]);
         RunUntil(() => DataManager.Instance.CurrentPlayerNum == 4);
         RunUntil(() => GameObject.Find("DistruibuteCardButton") != null);
+    }
+
+    // A second player in this room with no game of its own: a bare connection that joins and
+    // reads what it is sent. Disposing it leaves the room.
+    public static TcpClient JoinBare(string name)
+    {
+        TcpClient client = new TcpClient("127.0.0.1", server.Port);
+        BinaryWriter writer = new BinaryWriter(client.GetStream());
+        writer.Write("join");
+        writer.Write(2);
+        foreach (string value in new[] { name, "rules" })
+        {
+            writer.Write((byte)2);
+            writer.Write(value);
+        }
+        writer.Flush();
+        new Thread(() => { try { client.GetStream().CopyTo(Stream.Null); } catch (Exception) { } }) { IsBackground = true }.Start();
+        RunUntil(() => PhotonNetwork.playerList.Any(p => p.name == name));
+        return client;
     }
 
     public static void RunUntil(Func<bool> condition, double seconds = 10)
