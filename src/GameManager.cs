@@ -496,6 +496,7 @@ public class GameManager : StateMachineBehaviour
         if (DataManager.Instance.CardsLeftInplayNum <= 0)
         {
             UIManager.Instance.AddLocalMessage("CardsLeftInplayNum is less than 0");
+            Player.Instance.PlayerPlayingCardChangeTurn(winnerID);
             ChangeGameState(States.RevealHiddenCard);
         }
         else

@@ -174,6 +174,19 @@ public class RuleTests
             Card[] all = DataManager.Instance.allCards.allCards;
             Assert.Equal(play.played, DataManager.Instance.TotalPlayedCardsThisRound.Select(c => Array.IndexOf(all, c)).OrderBy(c => c));
         }
+
+        // The leader's turn comes round as the last trick ends, won by another: it plays no more.
+        int card = World.Card(1, 3);
+        World.NewSet(card);
+        foreach (Card each in DataManager.Instance.allCards.allCards)
+            DataManager.Instance.CardsLeftInplay_SubtractOne(each);
+        Player.Instance.GetComponent<AIAgent>().IsActive = true;
+        PhotonView view = GameManager.Instance.photonView;
+        view.RPC("GetCardsFromFollowingPlayerRPC", PhotonTargets.AllBufferedViaServer, World.Card(1, 4).ToString(), "4,0,0", 0, World.Others[2], World.Others[2]);
+        view.RPC("SetResultThisRoundRPC", PhotonTargets.AllBufferedViaServer, World.Others[2]);
+        World.RunUntil(() => GameManager.Instance.GetState().Equals(GameManager.States.RevealHiddenCard));
+        World.RunUntil(() => GameManager.Instance.GetState().Equals(GameManager.States.SeatSelected));
+        Assert.Equal(new[] { DataManager.Instance.allCards.allCards[card] }, Player.Instance.CardsInHand[1]);
     }
 
     [Fact]
