@@ -42,8 +42,10 @@ public class SetTests
             foreach (Client client in table.Clients)
                 client.WaitFor(s => s.Value("TotalScore: ") == "Score: 0/80" && s.Value("Zhu: ") == "Zhu: ");
             table[0].WaitFor(s => s.Hand.Count >= 8);
-            int[] counts = ShowAll(table).Select(s => s.Hand.Count).ToArray();
-            Assert.True(counts[0] >= counts[1] && counts[1] >= counts[2] && counts[2] >= counts[3] && counts[0] - counts[3] <= 1, string.Join(",", counts));
+            // Hands only grow, so reading seat 3, 2, 1, 0 and then 3 again keeps each comparison
+            // true of one moment, however long a read takes.
+            int[] counts = new[] { 3, 2, 1, 0, 3 }.Select(seat => table[seat].Show().Hand.Count).ToArray();
+            Assert.True(counts[3] >= counts[2] && counts[2] >= counts[1] && counts[1] >= counts[0] && counts[3] - counts[4] <= 1, string.Join(",", counts));
             foreach (Client client in table.Clients)
                 AssertLaidOutBySuitAndRank(client.WaitFor(s => s.Hand.Count == 25, 60));
             Assert.Equal(100, ShowAll(table).SelectMany(s => s.Hand).Distinct().Count());
