@@ -14,6 +14,7 @@ using UnityEngine;
 public static class World
 {
     public static readonly int[] Others = { 101, 102, 103 };
+    private const string Room = "rules";
     private static RoomServer server;
 
     public static int Me { get { return PhotonNetwork.player.ID; } }
@@ -27,7 +28,7 @@ public static class World
         PhotonNetwork.ConnectToMaster("127.0.0.1", server.Port);
         Scene.Build();
         Engine.RunFrame();
-        PhotonNetwork.JoinRoom("rules");
+        PhotonNetwork.JoinRoom(Room);
         RunUntil(() => PhotonNetwork.inRoom && DataManager.Instance.allCards != null);
         int[] ids = new[] { Me }.Concat(Others).ToArray();
         for (int seat = 0; seat < 4; seat++)
@@ -41,15 +42,7 @@ public static class World
     public static TcpClient JoinBare(string name)
     {
         TcpClient client = new TcpClient("127.0.0.1", server.Port);
-        BinaryWriter writer = new BinaryWriter(client.GetStream());
-        writer.Write("join");
-        writer.Write(2);
-        foreach (string value in new[] { name, "rules" })
-        {
-            writer.Write((byte)2);
-            writer.Write(value);
-        }
-        writer.Flush();
+        Wire.Write(new BinaryWriter(client.GetStream()), "join", new object[] { name, Room });
         new Thread(() => { try { client.GetStream().CopyTo(Stream.Null); } catch (Exception) { } }) { IsBackground = true }.Start();
         RunUntil(() => PhotonNetwork.playerList.Any(p => p.name == name));
         return client;
