@@ -142,9 +142,13 @@ public sealed class Client : IDisposable
         return Show();
     }
 
+    // A timed wait can return before the last output lines are read; the plain wait drains them.
     public bool WaitForExit(int seconds)
     {
-        return process.WaitForExit(seconds * 1000);
+        if (!process.WaitForExit(seconds * 1000))
+            return false;
+        process.WaitForExit();
+        return true;
     }
 
     public void Dispose()
