@@ -12,7 +12,7 @@ public class AllCards : MonoBehaviour
 
     public void Init(int deckNum)
     {
-        cardTotalNum = 54 * deckNum;
+        cardTotalNum = Deck.DeckCount * deckNum;
         cardLeftNum = cardTotalNum;
         allCards = new Card[cardTotalNum];
         allCardsInPlay = new int[cardTotalNum];
@@ -25,7 +25,7 @@ public class AllCards : MonoBehaviour
         for(int i = 0; i < deckNum; ++i)
         {
             Deck cards = new Deck();
-            cards.GetDeck().CopyTo(allCards, i*54);
+            cards.GetDeck().CopyTo(allCards, i*Deck.DeckCount);
         }        
     }
 

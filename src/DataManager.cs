@@ -158,16 +158,16 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
     /// </summary>
     private void InitCardsLeftInplay()
     {
-        cardsLeftInplayNum = deckNum * 54;
-        cardsLeftInplay = new int[6, 19];
+        cardsLeftInplayNum = deckNum * Deck.DeckCount;
+        cardsLeftInplay = new int[Card.SUITCOUNT, Card.RANKCOUNT];
 
-        for (int suit = 0; suit < 6; ++suit)
+        for (int suit = 0; suit < Card.SUITCOUNT; ++suit)
         {
             int rankRange;
             if (suit == 0)
                 rankRange = 2;
-            else if (suit == 5)
-                rankRange = 19;
+            else if (suit == Card.ZHUSUIT)
+                rankRange = Card.RANKCOUNT;
             else
                 rankRange = 15;
 
@@ -370,7 +370,7 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
         {
             Card card = SingletonMonoBehaviour<DataManager>.Instance.allCards.allCards[cardIndex];
             int rank = card.Rank;
-            if (card.Rank == 15 || card.Rank == 16)     //joker
+            if (card.Rank == Card.FUZHURANK || card.Rank == Card.ZHENGZHURANK)
                 rank = CurrentRank;
             if (rank == 5)
                 score += 5;

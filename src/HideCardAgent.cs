@@ -113,7 +113,7 @@ public class HideCardAgent : MonoBehaviour
             Card hideCardInstance = DataManager.Instance.allCards.allCards[hideCard];
             hideCardInstance.CardTransform.gameObject.layer = LayerMask.NameToLayer("PlayCard");
             hideCardInstance.CardTransform.eulerAngles = new Vector3((360 - Player.Instance.PlayCardCamera.transform.eulerAngles.x), Player.Instance.PlayCardCamera.transform.eulerAngles.y + 180, 0.0f);
-            hideCardInstance.CardTransform.position = firstPosition - (-4.0f) * i * Player.Instance.CurrentSeat.right - 1 * 0.005f * i * Player.Instance.CurrentSeat.forward;
+            hideCardInstance.CardTransform.position = firstPosition - (-4.0f) * i * Player.Instance.CurrentSeat.right - Player.SPACEOFFSETZ * i * Player.Instance.CurrentSeat.forward;
 
         }
     }

@@ -590,7 +590,7 @@ public class PlayCardAgent : MonoBehaviour {
 		}
 		foreach (int index in cardList) {
 			Card tmp = DataManager.Instance.allCards.allCards[index];
-			for (int i = tmp.Rank; i < 19; i++) {
+			for (int i = tmp.Rank; i < Card.RANKCOUNT; i++) {
 				if (DataManager.Instance.CardsLeftInplay[tmp.Suit,i] > 0) {
 					isLegal = false;
 					Debug.LogError("CheckShuaiPaiLegal is false because " + tmp.Suit + " , " + i +

@@ -170,8 +170,8 @@ public class Player : MonoBehaviour
 
 		// Lists 0 and 5 are used besides the four suits: ArrangeCard empties 0 into 5 and gathers
 		// the trumps there.
-		cardsInHand = new List<Card>[6];
-		for (int i = 0; i < 6; i++) {
+		cardsInHand = new List<Card>[Card.SUITCOUNT];
+		for (int i = 0; i < Card.SUITCOUNT; i++) {
 			cardsInHand [i] = new List<Card> ();
 		}
 	}
@@ -387,12 +387,12 @@ public class Player : MonoBehaviour
 			Card card = Instance.CardsInHand [trumpSuit] [index];
 			// Suit becomes 5 even for the trump-rank cards left in this list; the loop over the
 			// trump suit further down moves them.
-			card.Suit = 5;
+			card.Suit = Card.ZHUSUIT;
 			if (card.Rank != trumpRank) {
 				CardsInHand [trumpSuit].RemoveAt (index);
 				RemoveCardsInHandChangeParent (ref card);
-				CardsInHand [5].Add (card);
-				AddCardsInHandChangeParent (ref card, 5, Instance.CardsInHand [5].Count - 1);
+				CardsInHand [Card.ZHUSUIT].Add (card);
+				AddCardsInHandChangeParent (ref card, Card.ZHUSUIT, Instance.CardsInHand [Card.ZHUSUIT].Count - 1);
 			} else {
 				++index;
 			}
@@ -409,10 +409,10 @@ public class Player : MonoBehaviour
 					if (card.Rank == trumpRank) {
 						CardsInHand [suit].RemoveAt (index);
 						RemoveCardsInHandChangeParent (ref card);
-						CardsInHand [5].Add (card);
-						card.Suit = 5;
-						card.Rank = 15;
-						AddCardsInHandChangeParent (ref card, 5, CardsInHand [5].Count - 1);
+						CardsInHand [Card.ZHUSUIT].Add (card);
+						card.Suit = Card.ZHUSUIT;
+						card.Rank = Card.FUZHURANK;
+						AddCardsInHandChangeParent (ref card, Card.ZHUSUIT, CardsInHand [Card.ZHUSUIT].Count - 1);
 					} else {
 						++index;
 					}
@@ -423,9 +423,9 @@ public class Player : MonoBehaviour
 			Card card = Instance.CardsInHand [trumpSuit] [0];
 			CardsInHand [trumpSuit].RemoveAt (0);
 			RemoveCardsInHandChangeParent (ref card);
-			CardsInHand [5].Add (card);
-			card.Rank = 16;
-			AddCardsInHandChangeParent (ref card, 5, Instance.CardsInHand [5].Count - 1);
+			CardsInHand [Card.ZHUSUIT].Add (card);
+			card.Rank = Card.ZHENGZHURANK;
+			AddCardsInHandChangeParent (ref card, Card.ZHUSUIT, Instance.CardsInHand [Card.ZHUSUIT].Count - 1);
 		}
 
 		//minor and major
@@ -435,15 +435,15 @@ public class Player : MonoBehaviour
 			Card card = Instance.CardsInHand [index] [0];
 			CardsInHand [index].RemoveAt (0);
 			RemoveCardsInHandChangeParent (ref card);
-			CardsInHand [5].Add (card);
-			card.Suit = 5;
+			CardsInHand [Card.ZHUSUIT].Add (card);
+			card.Suit = Card.ZHUSUIT;
 			if (card.Rank == 0) {
-				card.Rank = 17;
+				card.Rank = Card.SMALLJOKERRANK;
 			}
 			if (card.Rank == 1) {
-				card.Rank = 18;
+				card.Rank = Card.LARGEJOKERRANK;
 			}
-			AddCardsInHandChangeParent (ref card, 5, CardsInHand [5].Count - 1);
+			AddCardsInHandChangeParent (ref card, Card.ZHUSUIT, CardsInHand [Card.ZHUSUIT].Count - 1);
 		}
 
 		// The unlinking left cards at mixed offsets, so the links are snapped back before the rows
