@@ -68,7 +68,7 @@ public class AIAgent : PlayCardAgent
                 int winner = cardValue == 0 ? winnerID : Player.Instance.PlayerID;
                 List<int> cardsValueListToSend = new List<int>(winner != winnerID ? (!isFirstPlayerShuaiPai ? cardsValueList : shuaipaiValueList) : (cardsValueListToCompare));
 
-                UIManager.Instance.ClearLoacalMessage();
+                UIManager.Instance.ClearLocalMessage();
                 UIManager.Instance.AddLocalMessage("Following player winner is me " + (winner == winnerID ? false : true)  + " isFirstpalyerShuaiPai " + isFirstPlayerShuaiPai+ " value: " + MyUtils.ListToStringSeperateBy(cardsValueListToSend, ','));
                 GameManager.Instance.PlayCardsFollowingPlayer(cardsToPlayThisRound,
                     cardsValueListToSend,
@@ -89,8 +89,8 @@ public class AIAgent : PlayCardAgent
         {
             if (Player.Instance.CardsInHand[i].Count > 0)
             {
-                Card cardgo = Player.Instance.CardsInHand[i][0];
-                cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);                
+                Card card = Player.Instance.CardsInHand[i][0];
+                cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);                
                 int cardValue = CheckSingleCard(cardsToPlayThisRound);
 
                 
@@ -241,9 +241,9 @@ public class AIAgent : PlayCardAgent
 
     int NotEnoughCard(int mySuitCount)
     {
-        foreach (Card cardgo in Player.Instance.CardsInHand[requiredSuit])
+        foreach (Card card in Player.Instance.CardsInHand[requiredSuit])
         {
-            cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);
+            cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);
         }
 
         
@@ -252,8 +252,8 @@ public class AIAgent : PlayCardAgent
         {
             for (int cardIndex = 0; cardIndex < Player.Instance.CardsInHand[suitIndex].Count && suitIndex != requiredSuit; ++cardIndex)
             {
-                Card cardgo = Player.Instance.CardsInHand[suitIndex][cardIndex];
-                cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);
+                Card card = Player.Instance.CardsInHand[suitIndex][cardIndex];
+                cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);
                 mySuitCount++;
                 if (mySuitCount < requiredCardNum)
                 {
@@ -275,8 +275,8 @@ public class AIAgent : PlayCardAgent
     {
         for (int cardIndex = 0; cardIndex < num; ++cardIndex)
         {
-            Card cardgo = Player.Instance.CardsInHand[suit][cardIndex];
-            cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);
+            Card card = Player.Instance.CardsInHand[suit][cardIndex];
+            cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);
         }
 
         return 0;
@@ -301,8 +301,8 @@ public class AIAgent : PlayCardAgent
                     {
                         for (int j = i; j < i + step; ++j)
                         {
-                            Card cardgo = Player.Instance.CardsInHand[requiredSuit][j];
-                            cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);
+                            Card card = Player.Instance.CardsInHand[requiredSuit][j];
+                            cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);
                         }
                         return k;
                     }
@@ -331,8 +331,8 @@ public class AIAgent : PlayCardAgent
                     {
                         for (int j = i; j < i + pairStep; ++j)
                         {
-                            Card cardgo = Player.Instance.CardsInHand[requiredSuit][j];
-                            cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);
+                            Card card = Player.Instance.CardsInHand[requiredSuit][j];
+                            cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);
                         }
                         return k;
                     }
@@ -363,8 +363,8 @@ public class AIAgent : PlayCardAgent
                     {
                         for (int j = i; j < i + singleStep; ++j)
                         {
-                            Card cardgo = Player.Instance.CardsInHand[requiredSuit][j];
-                            cardsToPlayThisRound.Add(cardgo.CardTransform.GetComponent<CardMono>().ID);
+                            Card card = Player.Instance.CardsInHand[requiredSuit][j];
+                            cardsToPlayThisRound.Add(card.CardTransform.GetComponent<CardMono>().ID);
                         }
                         return k;
                     }

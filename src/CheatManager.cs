@@ -68,12 +68,12 @@ public class CheatManager : MonoBehaviour {
             int selectedItemIndex = rankDropdownControl.Show();
             Debug.Log("Cheat menu new rank: " + rankList[selectedItemIndex]);
 
-            int playerIndedx = playerDropdownControl.Show();
-            Debug.Log("Cheat menu new player: " + playerList[playerIndedx]);
+            int playerIndex = playerDropdownControl.Show();
+            Debug.Log("Cheat menu new player: " + playerList[playerIndex]);
 
             if (GUI.Button(new Rect(Screen.width / 6f + buttonWidth * 2, Screen.height / 6f, buttonWidth, buttonHeight), "Restart"))
             {
-                GameManager.Instance.RestartForAllPlayersCheat(PhotonNetwork.playerList[playerIndedx].ID, selectedItemIndex + 2);
+                GameManager.Instance.RestartForAllPlayersCheat(PhotonNetwork.playerList[playerIndex].ID, selectedItemIndex + 2);
                 isCheatMenuActive = false;
             }
         }

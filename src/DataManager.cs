@@ -394,10 +394,10 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
     /// <summary>
     /// i will update the decide which rank socre in next method
     /// </summary>
-    public void FinishThisSet(int winnderID)
+    public void FinishThisSet(int winnerID)
     {
-        Debug.LogError("totalScore " + totalScore +" winnderID "+ winnderID+" CurrentMasterPlayerID "+ CurrentMasterPlayerID);
-        UpdateRankScore(totalScore, !IsSameTeam(winnderID, CurrentMasterPlayerID));
+        Debug.LogError("totalScore " + totalScore +" winnerID "+ winnerID+" CurrentMasterPlayerID "+ CurrentMasterPlayerID);
+        UpdateRankScore(totalScore, !IsSameTeam(winnerID, CurrentMasterPlayerID));
     }
     /// <summary>
     /// With two decks the thresholds are 80, 120 and 160, and each threshold reached adds one step,

@@ -117,7 +117,7 @@ public class GameManager : StateMachineBehaviour
         Player.Instance.Restart();
         UIManager.Instance.UpdateScore(0);
         UIManager.Instance.UpdateZhu(-1,-1);
-        UIManager.Instance.ClearLoacalMessage();
+        UIManager.Instance.ClearLocalMessage();
         if (DataManager.Instance.IsMeCurrentMasterPlayer())
         {
             ChangeState(States.DistributingCard);
@@ -150,10 +150,10 @@ public class GameManager : StateMachineBehaviour
     private void SelectSeat_RPC(int order, int playerID)
     {
         Debug.Log("RPC Seat " + order + " is clicked by user " + playerID);
-        int preseetPlayerID = DataManager.Instance.GetPlayerIndex(playerID);
-        if (preseetPlayerID != -1)
+        int previousSeatIndex = DataManager.Instance.GetPlayerIndex(playerID);
+        if (previousSeatIndex != -1)
         {
-            SelectSeatAvailable(true, preseetPlayerID);
+            SelectSeatAvailable(true, previousSeatIndex);
         }
 
         DataManager.Instance.SetPlayer(order, playerID);
@@ -240,10 +240,10 @@ public class GameManager : StateMachineBehaviour
                 yield return new WaitForSeconds(distributeCardDelaySecond);
                 int cardIndex = DataManager.Instance.allCards.allCardsInPlay[index];
                 int playerIndex = i % totalPlayerNum;
-                int choosenPlayerID = DataManager.Instance.GetPlayerID(playerIndex);
-                if (choosenPlayerID >= 0)
+                int chosenPlayerID = DataManager.Instance.GetPlayerID(playerIndex);
+                if (chosenPlayerID >= 0)
                 {
-                    DistributeCard(cardIndex, choosenPlayerID);       
+                    DistributeCard(cardIndex, chosenPlayerID);       
                 }
                 index++;
             }
@@ -401,23 +401,23 @@ public class GameManager : StateMachineBehaviour
     }
 
     [RPC]
-    void GetCardsFromFirstPlayerRPC(string fristPlayerCards_IDString,string fristPlayerCardsValueList_String, int score,int suit, bool isShuaiPai, int firstPlayerID)
+    void GetCardsFromFirstPlayerRPC(string firstPlayerCards_IDString,string firstPlayerCardsValueList_String, int score,int suit, bool isShuaiPai, int firstPlayerID)
     {
-        List<int> fristPlayerCards_ID = new List<int>();
-        MyUtils.StringToListSeperateBy(ref fristPlayerCards_ID, fristPlayerCards_IDString, ',');
-        fristPlayerCards_ID.RemoveAll(id => !IsKnownCardID(id));
-        List<int> fristPlayerCardValueList = new List<int>();
-        MyUtils.StringToListSeperateBy(ref fristPlayerCardValueList, fristPlayerCardsValueList_String, ',');
+        List<int> firstPlayerCards_ID = new List<int>();
+        MyUtils.StringToListSeperateBy(ref firstPlayerCards_ID, firstPlayerCards_IDString, ',');
+        firstPlayerCards_ID.RemoveAll(id => !IsKnownCardID(id));
+        List<int> firstPlayerCardValueList = new List<int>();
+        MyUtils.StringToListSeperateBy(ref firstPlayerCardValueList, firstPlayerCardsValueList_String, ',');
         RemovePlayedCardsThisRound(true);
         int nextPlayerID = DataManager.Instance.GetNextPlayerID(firstPlayerID);
         if (!DataManager.Instance.IsMeCurrentFirstPlayerThisRound())
         {
-            Player.Instance.PlayerPlayingGetCardsFromFirstPlayer(fristPlayerCards_ID,
-                fristPlayerCardValueList, suit, isShuaiPai, firstPlayerID);
+            Player.Instance.PlayerPlayingGetCardsFromFirstPlayer(firstPlayerCards_ID,
+                firstPlayerCardValueList, suit, isShuaiPai, firstPlayerID);
         }
         
         Player.Instance.PlayerPlayingCardChangeTurn(nextPlayerID);
-        foreach (int cardID in fristPlayerCards_ID)
+        foreach (int cardID in firstPlayerCards_ID)
         {
             Card card = DataManager.Instance.allCards.allCards[cardID];
             DataManager.Instance.CardsLeftInplay_SubtractOne(card);

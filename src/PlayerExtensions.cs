@@ -11,11 +11,11 @@ internal static class PlayerExtensions
 
     public static GameManager.States GetGameState(this PhotonPlayer player)
     {
-        object tempteam;
+        object gameState;
 
-        if (player.customProperties.TryGetValue(GAMESTATE, out tempteam))
+        if (player.customProperties.TryGetValue(GAMESTATE, out gameState))
         {
-            return (GameManager.States)((int)tempteam);
+            return (GameManager.States)((int)gameState);
         }
 
         // A player who has no GameState property yet reports BeforeSelectSeat.

@@ -178,11 +178,11 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
 
     public void AddLocalMessage(string content)
     {
-        // Appends one line per call until ClearLoacalMessage empties the log.
+        // Appends one line per call until ClearLocalMessage empties the log.
         Text_Local.text += (content + '\n');
     }
 
-    public void ClearLoacalMessage()
+    public void ClearLocalMessage()
     {
         Text_Local.text = string.Empty;
     }
@@ -537,14 +537,14 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
     }
 
     /// <summary>
-    /// The handler receives the isTure value captured when the entry is added, so one bool handler
+    /// The handler receives the isTrue value captured when the entry is added, so one bool handler
     /// can be registered twice with different fixed values, as the move buttons do.
     /// </summary>
-    void AddEventTrigger(ref EventTrigger eventTrigger, UnityEngine.Events.UnityAction<bool> action, EventTriggerType triggerType, bool isTure)
+    void AddEventTrigger(ref EventTrigger eventTrigger, UnityEngine.Events.UnityAction<bool> action, EventTriggerType triggerType, bool isTrue)
     {
         var tempEvent = new EventTrigger.TriggerEvent();
 
-        tempEvent.AddListener(eventData=>action(isTure));
+        tempEvent.AddListener(eventData=>action(isTrue));
 
         var tempEntry = new EventTrigger.Entry() { callback = tempEvent, eventID = triggerType };
 
