@@ -43,7 +43,7 @@ public class AIAgent : PlayCardAgent
             cardValue = CurrentFirstPlayerPlayCardsCheck();
             if (cardValue >= 0)
             {
-                bool shuaiPai = cardValue == 0 ? true : false;
+                bool shuaiPai = cardValue == 0;
 
                 List<int> cardsValueListToSend = new List<int>(!shuaiPai ? cardsValueList : shuaipaiValueList);
 
@@ -69,7 +69,7 @@ public class AIAgent : PlayCardAgent
                 List<int> cardsValueListToSend = new List<int>(winner != winnerID ? (!isFirstPlayerShuaiPai ? cardsValueList : shuaipaiValueList) : (cardsValueListToCompare));
 
                 UIManager.Instance.ClearLocalMessage();
-                UIManager.Instance.AddLocalMessage("Following player winner is me " + (winner == winnerID ? false : true)  + " isFirstpalyerShuaiPai " + isFirstPlayerShuaiPai+ " value: " + MyUtils.ListToStringSeperateBy(cardsValueListToSend, ','));
+                UIManager.Instance.AddLocalMessage("Following player winner is me " + (winner != winnerID)  + " isFirstpalyerShuaiPai " + isFirstPlayerShuaiPai+ " value: " + MyUtils.ListToStringSeperateBy(cardsValueListToSend, ','));
                 GameManager.Instance.PlayCardsFollowingPlayer(cardsToPlayThisRound,
                     cardsValueListToSend,
                     DataManager.Instance.GetCardsScore(cardsToPlayThisRound),

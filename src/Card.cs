@@ -59,9 +59,9 @@ public class Card
 
     public Card(int suitInt, int rankInt, Transform cardTran = null)
     {
-        suit = (int)suitInt;
-        rank = (int)rankInt;
-        color = (int)suitInt;
+        suit = suitInt;
+        rank = rankInt;
+        color = suitInt;
         dealtRank = rank;
         if (cardTran != null)
         {

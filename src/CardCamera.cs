@@ -20,14 +20,14 @@ public class CardCamera : MonoBehaviour {
     {
         if (isTrue)
         {
-            SingletonMonoBehaviour<UIManager>.Instance.UIReadyToMoveLeft(() =>
+            UIManager.Instance.UIReadyToMoveLeft(() =>
             {
                 myTransform.Translate(-myTransform.right * speed, Space.World);
             });
         }
         else
         {
-            SingletonMonoBehaviour<UIManager>.Instance.UICancelMoveLeft();
+            UIManager.Instance.UICancelMoveLeft();
         }
     }
 
@@ -35,14 +35,14 @@ public class CardCamera : MonoBehaviour {
     {
         if (isTrue)
         {
-            SingletonMonoBehaviour<UIManager>.Instance.UIReadyToMoveRight(() =>
+            UIManager.Instance.UIReadyToMoveRight(() =>
             {
                 myTransform.Translate(myTransform.right * speed, Space.World);
             });
         }
         else
         {
-            SingletonMonoBehaviour<UIManager>.Instance.UICancelMoveRight();
+            UIManager.Instance.UICancelMoveRight();
         }
     }
 }

@@ -87,7 +87,7 @@ public class CheatManager : MonoBehaviour {
             {
                 CreateDropDown();
             }
-            isCheatMenuActive = isCheatMenuActive ? false : true;
+            isCheatMenuActive = !isCheatMenuActive;
         }
 	}
 }

@@ -262,7 +262,7 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
             if (playerList[i] == PhotonNetwork.player.ID)
                 playerInfo += "I am : seat " + i + " is player " + playerList[i] + "\n";
         }
-        SingletonMonoBehaviour<UIManager>.Instance.AddLocalMessage(playerInfo);
+        UIManager.Instance.AddLocalMessage(playerInfo);
     }
 
     private Transform[][] CardsTransformPool;
@@ -368,7 +368,7 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
         int score = 0;
         foreach(int cardIndex in cards)
         {
-            Card card = SingletonMonoBehaviour<DataManager>.Instance.allCards.allCards[cardIndex];
+            Card card = allCards.allCards[cardIndex];
             int rank = card.Rank;
             if (card.Rank == Card.FUZHURANK || card.Rank == Card.ZHENGZHURANK)
                 rank = CurrentRank;
@@ -436,8 +436,7 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
     {
         // Moving one seat flips the parity, so the master role goes to the other team: seat 3
         // wraps to seat 0.
-        int nextMasterIndex = (currentMasterPlayerIndex + 1) % totalPlayerNum;
-        currentMasterPlayerIndex = nextMasterIndex;
+        currentMasterPlayerIndex = (currentMasterPlayerIndex + 1) % totalPlayerNum;
         Debug.Log("Player  " + playerList[currentMasterPlayerIndex] + " is head now!");
     }
     //the playerID should be a new master head 

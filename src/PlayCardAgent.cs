@@ -174,8 +174,7 @@ public class PlayCardAgent : MonoBehaviour {
 	}
 
 	protected int CheckPair(List<int> pair) {
-		int step = pair.Count;
-		return CheckPair(pair, step);
+		return CheckPair(pair, pair.Count);
 	}
     
     
@@ -410,8 +409,7 @@ public class PlayCardAgent : MonoBehaviour {
 					return pairCardValue;
 				}
 			}
-			int shuaiPai = CheckShuaiPai();
-			return shuaiPai;
+			return CheckShuaiPai();
 		} else if ((DataManager.Instance.DeckNum == 3 && tuCheNumOfCardCounts[0].Contains(cnt)) ||
 		           (tuCheNumOfCardCounts[1].Contains(cnt))) {
 			if (tuCheNumOfCardCounts[0].Contains(cnt)) {
@@ -430,8 +428,7 @@ public class PlayCardAgent : MonoBehaviour {
 					return tucheCardValue;
 				}
 			}
-			int shuaiPai = CheckShuaiPai();
-			return shuaiPai;
+			return CheckShuaiPai();
 		}
 
 		return CheckShuaiPai();
@@ -521,8 +518,7 @@ public class PlayCardAgent : MonoBehaviour {
 				if (shuaiPai != 0) {
 					return 0;
 				}
-				int index = CompareShuaiPaiCards(shuaipaiValueList.Count - 1);
-				return index;
+				return CompareShuaiPaiCards(shuaipaiValueList.Count - 1);
 			}
 		}
 	}

@@ -26,14 +26,12 @@ internal static class PlayerExtensions
     {
         if (!PhotonNetwork.connectedAndReady)
         {
-            Debug.LogWarning("JoinTeam was called in state: " + PhotonNetwork.connectionStateDetailed + ". Not connectedAndReady.");
+            Debug.LogWarning("SetGameState was called in state: " + PhotonNetwork.connectionStateDetailed + ". Not connectedAndReady.");
         }
 
         //SharedSet: applied to all other players as well
-        PhotonPlayer masterplayer = player;
-
         var customProperties = new ExitGames.Client.Photon.Hashtable { { GAMESTATE, state } };
 
-        masterplayer.SetCustomProperties(customProperties);
+        player.SetCustomProperties(customProperties);
     }
 }

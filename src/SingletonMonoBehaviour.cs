@@ -18,7 +18,7 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour
 		if (_uniqueInstance == null)
 		{
 			_uniqueInstance = this;
-			SingletonMonoBehaviour<T>.Exists = true;
+			Exists = true;
 		}
 		else if (_uniqueInstance != this)
 		{
@@ -33,7 +33,7 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour
 		if (_uniqueInstance == this)
 		{
 			Debug.Log(typeof(T) + " destroyed.");
-			SingletonMonoBehaviour<T>.Exists = false;
+			Exists = false;
 			_uniqueInstance = null;
 		}
 	}
@@ -42,7 +42,7 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour
 	{
 		get
 		{
-			if (!SingletonMonoBehaviour<T>.Exists)
+			if (!Exists)
 			{
 				Debug.LogError("ERROR: Singleton [" + typeof(T) + "] accessed before construction." +
 				               "  Note that this can happen if you use OnEnable as that runs at construction of your other object, possibly before this object.");
@@ -63,7 +63,7 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour
 			// than waiting for OnDestroy.
 			Destroy (_uniqueInstance.gameObject);
 			_uniqueInstance = null;
-			SingletonMonoBehaviour<T>.Exists = false;
+			Exists = false;
 		}
 	}
 
@@ -78,14 +78,14 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour
 
 	public static void DestroyInstanceSafely()
 	{
-		if (SingletonMonoBehaviour<T>.Exists == true)
+		if (Exists)
 		{
 			// The type name is read before destroying, because Instance is null afterwards.
-			string typeName = SingletonMonoBehaviour<T>.Instance.GetType().Name;
+			string typeName = Instance.GetType().Name;
 
-			SingletonMonoBehaviour<T>.DestroyInstance();
+			DestroyInstance();
 
-			Debug.Log(typeName + " destroyed " + (SingletonMonoBehaviour<T>.Exists ? " but exists" : " confirmed"));
+			Debug.Log(typeName + " destroyed " + (Exists ? " but exists" : " confirmed"));
 		}
 	}
 }

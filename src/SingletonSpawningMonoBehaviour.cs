@@ -25,7 +25,7 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 		if (_uniqueInstance == null)
 		{
 			_uniqueInstance = this;
-			SingletonSpawningMonoBehaviour<T>.Exists = true;
+			Exists = true;
 		}
 		else if (_uniqueInstance != this)
 		{
@@ -37,7 +37,7 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 
 	protected virtual void OnApplicationQuit()
 	{
-		SingletonSpawningMonoBehaviour<T>._applicationQuitting = true;
+		_applicationQuitting = true;
 	}
 
 	protected virtual void OnDestroy()
@@ -45,7 +45,7 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 		if (_uniqueInstance == this)
 		{
 			Debug.Log(typeof(T) + " destroyed.");
-			SingletonSpawningMonoBehaviour<T>.Exists = false;
+			Exists = false;
 			_uniqueInstance = null;
 		}
 	}
@@ -54,9 +54,9 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 	{
 		get
 		{
-			if (!SingletonSpawningMonoBehaviour<T>.Exists)
+			if (!Exists)
 			{
-				if (SingletonSpawningMonoBehaviour<T>._applicationQuitting)
+				if (_applicationQuitting)
 					return null;
 				if (!Application.isPlaying)
 					return null;
@@ -66,7 +66,7 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 				_uniqueInstance = singletonObj.GetComponent<T>();
 				_uniqueInstance.Initialize();
 				DontDestroyOnLoad(singletonObj);
-				SingletonSpawningMonoBehaviour<T>.Exists = true;
+				Exists = true;
 			}
 
 			return _uniqueInstance as T;
@@ -75,7 +75,7 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 
 	public static T Get()
 	{
-		return SingletonSpawningMonoBehaviour<T>.Instance;
+		return Instance;
 	}
 
 	protected virtual void Initialize()
@@ -96,13 +96,13 @@ public class SingletonSpawningMonoBehaviour<T> : MonoBehaviour
 
 	public static void DestroyInstanceSafely()
 	{
-		if (SingletonSpawningMonoBehaviour<T>.Exists == true)
+		if (Exists)
 		{
-			string typeName = SingletonSpawningMonoBehaviour<T>.Instance.GetType().Name;
+			string typeName = Instance.GetType().Name;
 
-			SingletonSpawningMonoBehaviour<T>.DestroyInstance();
+			DestroyInstance();
 
-			Debug.Log(typeName + " destroyed " + (SingletonSpawningMonoBehaviour<T>.Exists ? " but exists" : " confirmed"));
+			Debug.Log(typeName + " destroyed " + (Exists ? " but exists" : " confirmed"));
 		}
 	}
 }

@@ -256,7 +256,7 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
 
         // The score is shown against DeckNum * 40; with DeckNum 2 and score 35, the value reads
         // '35/80'.
-        TotalScoreText.text = initText[0] + ": " + score + "/" + SingletonMonoBehaviour<DataManager>.Instance.DeckNum * 40;
+        TotalScoreText.text = initText[0] + ": " + score + "/" + DataManager.Instance.DeckNum * 40;
     }
 
     public void UIReadyToDistributeCard(System.Action DistributeCard)
